@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 namespace syrevik.database {
-    public class SqlDatabase {
+    public class Db {
 
         private string _connectionString;
         public string connectionString {
@@ -11,7 +11,7 @@ namespace syrevik.database {
             set{ _connectionString = value; }
         }
 
-        public SqlDatabase(string connectionString){
+        public Db(string connectionString){
             if(string.IsNullOrEmpty(connectionString)) throw new ApplicationException("Connection string is empty");
             this.connectionString = connectionString;
         }

@@ -197,7 +197,7 @@ namespace syrevik.generator
                     cardNb = _randomizer.Next(range.start, range.end + 1).ToString();
 
                 int cardNbLen;
-                if (cardType.validationAlgo == CreditCardValidationAlgorithm.mod10)
+                if (cardType.validationAlgo == CreditCardValidationAlgorithm.Luhn)
                     cardNbLen = (int)cardType.numberLength - cardNb.Length - 1;
                 else
                     cardNbLen = (int)cardType.numberLength - cardNb.Length;
@@ -205,7 +205,7 @@ namespace syrevik.generator
                 for (int i = 0; i < cardNbLen; ++i)
                     cardNb += _randomizer.Next(0, 10).ToString();
 
-                if (cardType.validationAlgo == CreditCardValidationAlgorithm.mod10)
+                if (cardType.validationAlgo == CreditCardValidationAlgorithm.Luhn)
                     cardNb += calculateLuhnChecksum(cardNb).ToString();
                 else if (cardType.validationAlgo != CreditCardValidationAlgorithm.None)
                     throw new ApplicationException("This validation algorithm for credit card number is not supported yet");

@@ -393,7 +393,7 @@ namespace syrevik.utils {
         }
         public static string stringFromBase64String(string s) {
             byte[] b = Convert.FromBase64String(s);
-            return System.Text.Encoding.UTF8.GetString(b);
+            return System.Text.Encoding.Unicode.GetString(b);
         }
 		public static string SerializeObjectToFormattedXml(object o, bool encodeAsHtmlBlock) {
             StringBuilder sb = new StringBuilder();
