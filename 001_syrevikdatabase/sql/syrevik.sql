@@ -75,7 +75,7 @@ INSERT INTO dbo.syrevikParameters (methodId, seqNumber, isComplex, dotNetType, u
 INSERT INTO dbo.syrevikData (keyName, value, dotNetType) VALUES
     ('setSize.small', '<SetSize><rowCount>10</rowCount></SetSize>', 'SetSize'),
     ('setSize.medium', '<SetSize><rowCount>100</rowCount></SetSize>', 'SetSize'),
-    ('setSize.large', '<SetSize><rowCount>100</rowCount></SetSize>', 'SetSize'),
+    ('setSize.large', '<SetSize><rowCount>1000</rowCount></SetSize>', 'SetSize'),
     ('emptyCells.easy', '<SetSize><rowCount>30</rowCount></SetSize>', 'SetSize'),
     ('emptyCells.medium', '<SetSize><rowCount>40</rowCount></SetSize>', 'SetSize'),
     ('emptyCells.hard', '<SetSize><rowCount>45</rowCount></SetSize>', 'SetSize'),

@@ -152,7 +152,12 @@ namespace syrevik.generator
             if (mi == null)
                 throw new ApplicationException(String.Format("Method '{0}' is not implemented", dotNetMethod));
 
+            Stopwatch sw = Stopwatch.StartNew();
             object retVal = mi.Invoke(this, methodParams);
+            sw.Stop();
+
+            _db.ExecuteSqlWithoutResults("INSERT INTO dbo.syrevikStatistics (" + sqlInsert1 + ") VALUES (" + sqlInsert2 + ")"
+                                        , new SqlParameter[] { new SqlParameter("@executionTimeInMs@", sw.ElapsedMilliseconds), new SqlParameter("@zipFileSizeInBytes@", ((FileInfo)retVal).Length) });
 
             return retVal;
         }
@@ -241,10 +246,10 @@ namespace syrevik.generator
                         {
                             Thread.CurrentThread.IsBackground = true;
 
-                            fi = (FileInfo)Execute("CreditCardNumbers"
+                            FileInfo parallelFi = (FileInfo)Execute("CreditCardNumbers"
                                                     , new List<string>() { "setSize.large", "creditCardType.Maestro" });
 
-                            Directory.Delete(fi.DirectoryName, true);
+                            Directory.Delete(parallelFi.DirectoryName, true);
                         };
 
                     // run
