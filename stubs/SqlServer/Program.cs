@@ -65,7 +65,7 @@ static class Program
                     Send(stream, reply.ToArray());
                 }
             }
-            catch (IOException) { }
+            catch (Exception e) { Console.Error.WriteLine(e.Message); }
         }
     }
 
