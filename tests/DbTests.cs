@@ -12,10 +12,12 @@ namespace syrevik.tests
     public class DbTests
     {
         private readonly Db _db;
+        private readonly string _connectionString;
 
         public DbTests(SqlServerFixture server)
         {
             _db = new Db(server.ConnectionString);
+            _connectionString = server.ConnectionString;
         }
 
         [Fact]
@@ -26,6 +28,7 @@ namespace syrevik.tests
             _db.ExecuteSqlWithoutResults("INSERT INTO dbo.dbTestWrite (n, t) VALUES (8, 'eight')");
             Assert.Equal("seven", _db.ExecuteSqlWithSingleResult("SELECT t FROM dbTestWrite WHERE n = @n", new SqlParameter("@n", 7)));
             Assert.Equal("eight", _db.ExecuteSqlWithSingleResult("SELECT t FROM dbTestWrite WHERE n > 7"));
+            Assert.Equal("2", _db.ExecuteSqlWithSingleResult("SELECT COUNT(*) FROM dbTestWrite"));
         }
 
         [Fact]
@@ -46,6 +49,13 @@ namespace syrevik.tests
             SqlException e = Assert.Throws<SqlException>(() => _db.ExecuteSqlWithMultipleResults("SELECT x FROM noSuchTable WHERE x = @x", new SqlParameter("@x", 1)));
             Assert.Contains("noSuchTable", e.Message);
             Assert.Throws<SqlException>(() => _db.ExecuteSqlWithoutResults("INSERT INTO noSuchTable VALUES (1)"));
+
+            // a failing statement gives its connection back: one pooled connection serves every call
+            Db single = new Db(_connectionString + ";Max Pool Size=1;Connect Timeout=5");
+            Assert.Throws<SqlException>(() => single.ExecuteSqlWithMultipleResults("SELECT x FROM noSuchTable"));
+            Assert.Throws<SqlException>(() => single.ExecuteSqlWithSingleResult("SELECT x FROM noSuchTable"));
+            Assert.Throws<SqlException>(() => single.ExecuteSqlWithoutResults("INSERT INTO noSuchTable VALUES (1)"));
+            Assert.Equal("0", single.ExecuteSqlWithSingleResult("SELECT COUNT(*) FROM syrevikData WHERE 1 = 0"));
         }
 
         [Fact]

@@ -28,8 +28,8 @@ namespace syrevik.database {
 
             foreach (SqlParameter SqlParameter in queryParams)SqlCommand.Parameters.Add(SqlParameter);
             if (SqlConnection.State != ConnectionState.Open) { if (SqlConnection.State != ConnectionState.Closed) SqlConnection.Close(); SqlConnection.Open(); };
-            SqlCommand.ExecuteNonQuery();
-            SqlConnection.Close();
+            try { SqlCommand.ExecuteNonQuery(); }
+            finally { SqlConnection.Close(); }
         }
 
         public String ExecuteSqlWithSingleResult(string sql, params SqlParameter[] queryParams)
@@ -49,9 +49,10 @@ namespace syrevik.database {
                 if (SqlConnection.State != ConnectionState.Closed) SqlConnection.Close();
                 SqlConnection.Open();
             };
-            object result = SqlCommand.ExecuteScalar();
-            SqlConnection.Close();
-            return (string)result;
+            object result;
+            try { result = SqlCommand.ExecuteScalar(); }
+            finally { SqlConnection.Close(); }
+            return Convert.ToString(result);
         }
 
         public List<object[]> ExecuteSqlWithMultipleResults(string sql, params SqlParameter[] queryParams)
@@ -67,15 +68,22 @@ namespace syrevik.database {
             SqlCommand.Connection = SqlConnection;
             foreach (SqlParameter SqlParameter in queryParams) SqlCommand.Parameters.Add(SqlParameter);
             if (SqlConnection.State != ConnectionState.Open) { if (SqlConnection.State != ConnectionState.Closed) SqlConnection.Close(); SqlConnection.Open(); };
-            SqlDataReader SqlDataReader = SqlCommand.ExecuteReader();
-            while (SqlDataReader.HasRows && SqlDataReader.Read())
+            SqlDataReader SqlDataReader = null;
+            try
             {
-                Object[] valores = new Object[SqlDataReader.FieldCount];
-                SqlDataReader.GetValues(valores);
-                list.Add(valores);
-            };
-            SqlDataReader.Close();
-            SqlConnection.Close();
+                SqlDataReader = SqlCommand.ExecuteReader();
+                while (SqlDataReader.HasRows && SqlDataReader.Read())
+                {
+                    Object[] valores = new Object[SqlDataReader.FieldCount];
+                    SqlDataReader.GetValues(valores);
+                    list.Add(valores);
+                };
+            }
+            finally
+            {
+                if (SqlDataReader != null) SqlDataReader.Close();
+                SqlConnection.Close();
+            }
             return list;
         }
     }
