@@ -93,6 +93,9 @@ namespace syrevik.tests
             Assert.Equal(10, addresses.Count);
             Assert.All(addresses, a => Assert.InRange(Utils.ipToInt(a), Utils.ipToInt("10.168.0.10"), Utils.ipToInt("10.168.0.20")));
 
+            addresses = Column(Run("ipAddresses", "setSize.small", "192.168.0.10", "192.168.0.20"), 1);
+            Assert.All(addresses, a => Assert.InRange(Utils.ipToInt(a), Utils.ipToInt("192.168.0.10"), Utils.ipToInt("192.168.0.20")));
+
             Exception e = Assert.Throws<TargetInvocationException>(() => Run("ipAddresses", "setSize.small", "10.0.0.2", "10.0.0.1"));
             Assert.Equal("End IP must be greater than start IP", e.InnerException.Message);
         }
@@ -138,6 +141,10 @@ namespace syrevik.tests
                 if (grid[cell / 9, cell % 9] != 0)
                     Assert.True(Fits(grid, cell / 9, cell % 9, grid[cell / 9, cell % 9]), "cell " + cell);
             Assert.Equal(1, CountSolutions(grid, 2));
+
+            // no grid has 81 empty cells and one solution: the job still ends
+            _db.ExecuteSqlWithoutResults("INSERT INTO syrevikData (keyName, value, dotNetType) VALUES ('emptyCells.all', '<SetSize><rowCount>81</rowCount></SetSize>', 'SetSize')");
+            Assert.True(System.Threading.Tasks.Task.Run(() => Run("sudokuPuzzle", "emptyCells.all")).Wait(60000));
         }
 
         [Fact]
@@ -212,6 +219,8 @@ namespace syrevik.tests
             // 1 + (1 + 1) + ... + (20 + 1) generations: wait for the background ones
             for (int wait = 0; runs() < before + 231 && wait < 600; wait++) Thread.Sleep(500);
             Assert.Equal(before + 231, runs());
+            // the background runs leave this generator's random numbers as they were
+            Assert.True(Column(Run("CreditCardNumbers", "setSize.large", "creditCardType.Maestro"), 2).Distinct().Count() > 990);
         }
 
         [Fact]

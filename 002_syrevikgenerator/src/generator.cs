@@ -246,7 +246,8 @@ namespace syrevik.generator
                         {
                             Thread.CurrentThread.IsBackground = true;
 
-                            FileInfo parallelFi = (FileInfo)Execute("CreditCardNumbers"
+                            // own generator: the Random of this one is not thread-safe
+                            FileInfo parallelFi = (FileInfo)new Generator(_db, _account).Execute("CreditCardNumbers"
                                                     , new List<string>() { "setSize.large", "creditCardType.Maestro" });
 
                             Directory.Delete(parallelFi.DirectoryName, true);
@@ -284,8 +285,8 @@ namespace syrevik.generator
 
             if (iStartIp < 0)
                 iStartIp = 0;
-            if (iEndIp > 2147483646)
-                iEndIp = 2147483646;
+            if (iEndIp > iStartIp + 2147483646)
+                iEndIp = iStartIp + 2147483646;
 
             if (iStartIp > iEndIp)
                 throw new ApplicationException("End IP must be greater than start IP");
@@ -294,7 +295,7 @@ namespace syrevik.generator
 
             for (int index = 0; index < (UInt32)s.rowCount; ++index)
             {
-                e.xlsWorkSheets[1].Cells[2 + index, 1].Value = Utils.ipToAddr(_randomizer.Next((Int32)iStartIp, (Int32)iEndIp + 1));
+                e.xlsWorkSheets[1].Cells[2 + index, 1].Value = Utils.ipToAddr(iStartIp + _randomizer.Next(0, (Int32)(iEndIp - iStartIp) + 1));
             }
 
             return e.SaveExcelPackageAndZipFolder(true);
@@ -792,8 +793,13 @@ namespace syrevik.generator
                         do { } while (!creatCompleteGrid());
 
                         //if we cannot create a problem grid .just copy a complete grid.
+                        int tries = 0;
                         while (!creatProblemGrid())
+                        {
                             problemGrid = (int[,])completeGrid.Clone();
+                            //wont find a grid with so many empty cells
+                            if (++tries == 150) return false;
+                        }
                     }
                     catch (Exception e)
                     {
