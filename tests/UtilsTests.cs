@@ -119,6 +119,8 @@ namespace syrevik.tests
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "abc");
             Assert.Equal("8EB208F7E05D987A9B044A8E98C6B087F15A0BFC", Utils.computeFileHash(new FileInfo(path)));
+            using (File.OpenRead(path)) // open elsewhere
+                Assert.Equal("8EB208F7E05D987A9B044A8E98C6B087F15A0BFC", Utils.computeFileHash(new FileInfo(path)));
             byte[] once = RIPEMD160.Create().ComputeHash(Encoding.Unicode.GetBytes("abc"));
             string twice = BitConverter.ToString(RIPEMD160.Create().ComputeHash(once)).Replace("-", "");
             Assert.Equal(twice, Utils.computeStringHash("abc", 2));

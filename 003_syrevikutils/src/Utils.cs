@@ -142,6 +142,7 @@ namespace syrevik.utils {
 				return NumberToText(Convert.ToInt64(arg));
 			}
 			internal static string NumberToText(long number) {
+				Guard.ArgumentGreaterOrEqualTo((decimal)number, 0m, "number");
 				Guard.ArgumentLowerThan((decimal)number, 1000000000000m, "number");
 				if (number == 0) return ZeroStr;
 				int milliards = (int)(number / 1000000000L);
@@ -427,10 +428,13 @@ namespace syrevik.utils {
         }
 		public static void UnZip(string toFolder, string zipName) {
             Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipName);
-            foreach (Ionic.Zip.ZipEntry e in zip) {
-                e.Extract(toFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+            try {
+                foreach (Ionic.Zip.ZipEntry e in zip) {
+                    e.Extract(toFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                }
+            } finally {
+                zip.Dispose();
             }
-            zip.Dispose();
         }
 		public static Dictionary<string, string> GetSectionInAnyConfigFile(string section, string filePath) {
 			XmlDocument xdoc = new XmlDocument();
@@ -440,7 +444,7 @@ namespace syrevik.utils {
             string xml_formatted = configuration.GetSection(section).SectionInformation.GetRawXml();
             xdoc.LoadXml(xml_formatted);
             XmlNode nl = xdoc.ChildNodes[0];
-            foreach (XmlNode xNodo in nl.Cast<XmlNode>().Where(xNodo => xNodo.Attributes != null)) {
+            foreach (XmlNode xNodo in nl.Cast<XmlNode>().Where(xNodo => xNodo.Attributes != null && xNodo.Attributes.Count > 1)) {
                 nexl.Add(xNodo.Attributes[0].Value, xNodo.Attributes[1].Value);
             }
             return nexl;
@@ -464,7 +468,7 @@ namespace syrevik.utils {
         }
         public static string computeFileHash(System.IO.FileInfo fi) {
 			RIPEMD160 md5 = RIPEMD160.Create();
-			System.IO.FileStream file = fi.Open(System.IO.FileMode.Open);
+			System.IO.FileStream file = fi.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             file.Position = 0;
             byte[] retVal = md5.ComputeHash(file);
             file.Close();
