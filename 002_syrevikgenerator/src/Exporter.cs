@@ -70,12 +70,17 @@ namespace syrevik.generator
                 throw new ApplicationException("Excel package is not created !");
 
 
-            if (autofitColumns)
-                xlsWorkSheets[1].Cells.AutoFitColumns(0);
-            
-            xlsPackage.Save();
-            
-            xlsPackage.Dispose();
+            try
+            {
+                if (autofitColumns)
+                    xlsWorkSheets[1].Cells.AutoFitColumns(0);
+
+                xlsPackage.Save();
+            }
+            finally
+            {
+                xlsPackage.Dispose();
+            }
 
             string zipFileName = String.Format("{0}.zip", "Galtadex_" + baseName);
             Utils.ZipFolder(this.destinationFolder, zipFileName);
