@@ -23,7 +23,7 @@ namespace syrevik.tests
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            _server = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} \"{2}\"", server, port, Path.Combine(root, "001_syrevikdatabase/sql/syrevik.sql")))
+            _server = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} \"{2}\"", server, port, Path.Combine(root, "syrevik.database/sql/syrevik.sql")))
                 { UseShellExecute = false, RedirectStandardOutput = true });
             _server.StandardOutput.ReadLine(); // written once the script has run and the port listens
             ConnectionString = "Data Source=127.0.0.1," + port + ";User ID=syrevik;Password=syrevik;";
