@@ -20,38 +20,38 @@ namespace syrevik.database {
         {
             //force transaction isolation level:
             sql = "SET TRANSACTION ISOLATION LEVEL SNAPSHOT; " + sql;
-            SqlConnection SqlConnection = new SqlConnection(_connectionString);
-            SqlCommand SqlCommand = new SqlCommand();
-            SqlCommand.CommandText = sql;
-            SqlCommand.CommandType = CommandType.Text;
-            SqlCommand.Connection = SqlConnection;
+            SqlConnection connection = new SqlConnection(_connectionString);
+            SqlCommand command = new SqlCommand();
+            command.CommandText = sql;
+            command.CommandType = CommandType.Text;
+            command.Connection = connection;
 
-            foreach (SqlParameter SqlParameter in queryParams)SqlCommand.Parameters.Add(SqlParameter);
-            if (SqlConnection.State != ConnectionState.Open) { if (SqlConnection.State != ConnectionState.Closed) SqlConnection.Close(); SqlConnection.Open(); };
-            try { SqlCommand.ExecuteNonQuery(); }
-            finally { SqlConnection.Close(); }
+            foreach (SqlParameter parameter in queryParams)command.Parameters.Add(parameter);
+            if (connection.State != ConnectionState.Open) { if (connection.State != ConnectionState.Closed) connection.Close(); connection.Open(); }
+            try { command.ExecuteNonQuery(); }
+            finally { connection.Close(); }
         }
 
         public String ExecuteSqlWithSingleResult(string sql, params SqlParameter[] queryParams)
         {
             //force transaction isolation level:
             sql = "SET TRANSACTION ISOLATION LEVEL SNAPSHOT; " + sql;
-            SqlConnection SqlConnection = new SqlConnection(_connectionString);
-            SqlCommand SqlCommand = new SqlCommand();
-            SqlCommand.CommandText = sql;
-            SqlCommand.CommandType = CommandType.Text;
-            SqlCommand.Connection = SqlConnection;
+            SqlConnection connection = new SqlConnection(_connectionString);
+            SqlCommand command = new SqlCommand();
+            command.CommandText = sql;
+            command.CommandType = CommandType.Text;
+            command.Connection = connection;
 
-            foreach (SqlParameter SqlParameter in queryParams)
-                SqlCommand.Parameters.Add(SqlParameter);
-            if (SqlConnection.State != ConnectionState.Open)
+            foreach (SqlParameter parameter in queryParams)
+                command.Parameters.Add(parameter);
+            if (connection.State != ConnectionState.Open)
             {
-                if (SqlConnection.State != ConnectionState.Closed) SqlConnection.Close();
-                SqlConnection.Open();
-            };
+                if (connection.State != ConnectionState.Closed) connection.Close();
+                connection.Open();
+            }
             object result;
-            try { result = SqlCommand.ExecuteScalar(); }
-            finally { SqlConnection.Close(); }
+            try { result = command.ExecuteScalar(); }
+            finally { connection.Close(); }
             return Convert.ToString(result);
         }
 
@@ -60,29 +60,29 @@ namespace syrevik.database {
             //force transaction isolation level:
             sql = "SET TRANSACTION ISOLATION LEVEL SNAPSHOT; " + sql;
             List<Object[]> list = new List<Object[]>();
-            SqlConnection SqlConnection = new SqlConnection(_connectionString);
-            SqlCommand SqlCommand = new SqlCommand();
+            SqlConnection connection = new SqlConnection(_connectionString);
+            SqlCommand command = new SqlCommand();
 
-            SqlCommand.CommandText = sql;
-            SqlCommand.CommandType = CommandType.Text;
-            SqlCommand.Connection = SqlConnection;
-            foreach (SqlParameter SqlParameter in queryParams) SqlCommand.Parameters.Add(SqlParameter);
-            if (SqlConnection.State != ConnectionState.Open) { if (SqlConnection.State != ConnectionState.Closed) SqlConnection.Close(); SqlConnection.Open(); };
-            SqlDataReader SqlDataReader = null;
+            command.CommandText = sql;
+            command.CommandType = CommandType.Text;
+            command.Connection = connection;
+            foreach (SqlParameter parameter in queryParams) command.Parameters.Add(parameter);
+            if (connection.State != ConnectionState.Open) { if (connection.State != ConnectionState.Closed) connection.Close(); connection.Open(); }
+            SqlDataReader reader = null;
             try
             {
-                SqlDataReader = SqlCommand.ExecuteReader();
-                while (SqlDataReader.HasRows && SqlDataReader.Read())
+                reader = command.ExecuteReader();
+                while (reader.HasRows && reader.Read())
                 {
-                    Object[] valores = new Object[SqlDataReader.FieldCount];
-                    SqlDataReader.GetValues(valores);
+                    Object[] valores = new Object[reader.FieldCount];
+                    reader.GetValues(valores);
                     list.Add(valores);
-                };
+                }
             }
             finally
             {
-                if (SqlDataReader != null) SqlDataReader.Close();
-                SqlConnection.Close();
+                if (reader != null) reader.Close();
+                connection.Close();
             }
             return list;
         }
