@@ -62,9 +62,9 @@ namespace syrevik.generator
 
         public object Execute(string dotNetMethod, List<string> methodArguments)
         {
-            string sql1 = "SELECT category,name FROM dbo.syrevikMethods WHERE dotNetMethod = @dotNetMethod ";
+            string selectMethodSql = "SELECT category,name FROM dbo.syrevikMethods WHERE dotNetMethod = @dotNetMethod ";
 
-            List<object[]> methodTable = _db.ExecuteSqlWithMultipleResults(sql1, new SqlParameter[] { new SqlParameter("@dotNetMethod", dotNetMethod) });
+            List<object[]> methodTable = _db.ExecuteSqlWithMultipleResults(selectMethodSql, new SqlParameter[] { new SqlParameter("@dotNetMethod", dotNetMethod) });
 
             if (methodTable == null || methodTable.Count == 0)
                 throw new ApplicationException(String.Format("Method '{0}' is not defined in database", dotNetMethod));
@@ -72,7 +72,7 @@ namespace syrevik.generator
             string cat = (string)methodTable[0][0];
             string name = (string)methodTable[0][1];
 
-            string sql2 = @"SELECT p.isComplex
+            string selectParametersSql = @"SELECT p.isComplex
                                             ,p.dotNetType
                                             ,p.uiMaxMultipleValues
                                             ,p.uiName
@@ -83,7 +83,7 @@ namespace syrevik.generator
                                         ORDER BY p.seqNumber
                                         ";
 
-            List<object[]> parTable = _db.ExecuteSqlWithMultipleResults(sql2, new SqlParameter[] { new SqlParameter("@category", cat), new SqlParameter("@name", name) });
+            List<object[]> parTable = _db.ExecuteSqlWithMultipleResults(selectParametersSql, new SqlParameter[] { new SqlParameter("@category", cat), new SqlParameter("@name", name) });
 
             var transformArgs = new Func<string[]                // args
                                         , Func<string, object>   // make object - must have same size as args
@@ -94,16 +94,13 @@ namespace syrevik.generator
 
                 foreach (string arg in args)
                 {
-                    object item = new object();
-                    item = mapper(arg);
-
-                    outList.Add(item);
+                    outList.Add(mapper(arg));
                 }
                 return outList;
             });
 
-            string sqlInsert1 = "isAccountPremium, mCategory, mName, executionTimeInMs, zipFileSizeInBytes";
-            string sqlInsert2 = ((int)_account).ToString() + ",'" + cat + "','" + name + "',@executionTimeInMs@, @zipFileSizeInBytes@";
+            string insertColumns = "isAccountPremium, mCategory, mName, executionTimeInMs, zipFileSizeInBytes";
+            string insertValues = ((int)_account).ToString() + ",'" + cat + "','" + name + "',@executionTimeInMs@, @zipFileSizeInBytes@";
 
             object[] methodParams = new object[parTable.Count];
 
@@ -111,8 +108,8 @@ namespace syrevik.generator
             {
                 int maxLen = methodArguments[i].Length > 500 ? 500 : methodArguments[i].Length;
 
-                sqlInsert1 += ((sqlInsert1 != "") ? "," : "") + "mPar" + (i + 1).ToString("d2");
-                sqlInsert2 += ((sqlInsert1 != "") ? "," : "") + "'" + methodArguments[i].Substring(0, maxLen) + "'";
+                insertColumns += ((insertColumns != "") ? "," : "") + "mPar" + (i + 1).ToString("d2");
+                insertValues += ((insertColumns != "") ? "," : "") + "'" + methodArguments[i].Substring(0, maxLen) + "'";
 
                 string[] strArgs = methodArguments[i].Split(';');
 
@@ -124,7 +121,7 @@ namespace syrevik.generator
 
                 if ((byte)parTable[i][0] == 0) // !isComplex
                 {
-                    object o = new object();
+                    object o;
 
                     if ((string)parTable[i][1] == "String")
                         o = String.Copy("");
@@ -134,10 +131,10 @@ namespace syrevik.generator
                     if (o == null)
                         throw new ApplicationException(String.Format(".NET doesn't supports type {0} !", (string)parTable[i][1]));
 
-                    MethodInfo dotnetMethod = o.GetType().GetMethod("Parse", new Type[] { typeof(string) });
+                    MethodInfo parseMethod = o.GetType().GetMethod("Parse", new Type[] { typeof(string) });
 
-                    if (dotnetMethod != null)
-                        methodParams[i] = transformArgs(strArgs, arg => dotnetMethod.Invoke(o, new object[] { arg }));
+                    if (parseMethod != null)
+                        methodParams[i] = transformArgs(strArgs, arg => parseMethod.Invoke(o, new object[] { arg }));
                     else
                         methodParams[i] = transformArgs(strArgs, arg => arg);   // string case
                 }
@@ -156,7 +153,7 @@ namespace syrevik.generator
             object retVal = mi.Invoke(this, methodParams);
             sw.Stop();
 
-            _db.ExecuteSqlWithoutResults("INSERT INTO dbo.syrevikStatistics (" + sqlInsert1 + ") VALUES (" + sqlInsert2 + ")"
+            _db.ExecuteSqlWithoutResults("INSERT INTO dbo.syrevikStatistics (" + insertColumns + ") VALUES (" + insertValues + ")"
                                         , new SqlParameter[] { new SqlParameter("@executionTimeInMs@", sw.ElapsedMilliseconds), new SqlParameter("@zipFileSizeInBytes@", ((FileInfo)retVal).Length) });
 
             return retVal;
@@ -172,7 +169,7 @@ namespace syrevik.generator
             int luhnSum = (data + "0").
                 Where((e) => { return e >= '0' && e <= '9'; }).
                     Reverse().
-                        Select((e, i) => { return ((int)(e - 48)) * (i % 2 == 0 ? 1 : 2); }).
+                        Select((e, i) => { return (e - 48) * (i % 2 == 0 ? 1 : 2); }).
                             Sum((e) => { return e / 10 + e % 10; });
 
             int checksum = luhnSum % 10;
@@ -190,7 +187,7 @@ namespace syrevik.generator
 
             Exporter e = new Exporter(_folderToOperate, "CreditCardNumbers", new string[] { "card type", "card number" });
 
-            for (int index = 0; index < (UInt32)s.rowCount; ++index)
+            for (int index = 0; index < s.rowCount; ++index)
             {
                 CreditCardType cardType = cardTyps[_randomizer.Next(0, cardTyps.Count)];
                 IntegerRange range = cardType.iinRanges[_randomizer.Next(0, cardType.iinRanges.Length)];
@@ -293,7 +290,7 @@ namespace syrevik.generator
 
             Exporter e = new Exporter(_folderToOperate, "ipAddresses", new string[] { "IP address" });
 
-            for (int index = 0; index < (UInt32)s.rowCount; ++index)
+            for (int index = 0; index < s.rowCount; ++index)
             {
                 e.xlsWorkSheets[1].Cells[2 + index, 1].Value = Utils.ipToAddr(iStartIp + _randomizer.Next(0, (Int32)(iEndIp - iStartIp) + 1));
             }
@@ -654,17 +651,17 @@ namespace syrevik.generator
 
                     }
 
-                    var numOfComplete = false;
+                    var allFilled = false;
 
-                    var numOfReDo = true;
+                    var filledAny = true;
 
-                    while (!numOfComplete)
+                    while (!allFilled)
                     {
                         // The cells cannot full filled with availble numbers 
-                        if (!numOfReDo) return false;
+                        if (!filledAny) return false;
 
-                        numOfComplete = true;
-                        numOfReDo = false;
+                        allFilled = true;
+                        filledAny = false;
 
                         for (int i = 0; i < SudokuConstants.nbOfCells; i++)
                         {
@@ -672,7 +669,7 @@ namespace syrevik.generator
                             {
                                 if (sudokuMap[i, j].originalNb == SudokuConstants.NoNumber)
                                 {
-                                    if (numOfComplete) numOfComplete = false;
+                                    if (allFilled) allFilled = false;
                                 }
                                 else
                                     continue;
@@ -683,7 +680,7 @@ namespace syrevik.generator
                                 // If candatite number count is only, just fill it back
                                 if (sudokuMap[i, j].candidateNb.Count == 1)
                                 {
-                                    numOfReDo = true;
+                                    filledAny = true;
 
                                     int tempNb = sudokuMap[i, j].originalNb = (int)sudokuMap[i, j].candidateNb[0];
 
@@ -723,7 +720,7 @@ namespace syrevik.generator
                                         if (continueStatus) continue;
 
                                         sudokuMap[i, j].originalNb = candidate;
-                                        numOfReDo = true;
+                                        filledAny = true;
 
                                         sudokuMap[i, j].candidateNb.Clear();
 
@@ -852,7 +849,7 @@ namespace syrevik.generator
             double randomSign = Math.Sign(0.5 - _randomizer.NextDouble()) == -1 ? -1 : 1;
             double randomDivergence = _randomizer.NextDouble() * randomMultiplier * randomSign;
             
-            for (int index = 0; index < (UInt32)exchangeRatio.currencies.Length; ++index)
+            for (int index = 0; index < exchangeRatio.currencies.Length; ++index)
             {
                 double ratio = exchangeRatio.currencies[index].ValueInEur;
                 e.xlsWorkSheets[1].Cells[2 + index, 1].Value = exchangeRatio.currencies[index].Name;
@@ -869,7 +866,7 @@ namespace syrevik.generator
 
             Name p = new Name(_randomizer);
 
-            for (int index = 0; index < (UInt32)s.rowCount; ++index)
+            for (int index = 0; index < s.rowCount; ++index)
             {
                 e.xlsWorkSheets[1].Cells[2 + index, 1].Value = p.GetFirstName();
             }
@@ -884,7 +881,7 @@ namespace syrevik.generator
 
             Name p = new Name(_randomizer);
 
-            for (int index = 0; index < (UInt32)s.rowCount; ++index)
+            for (int index = 0; index < s.rowCount; ++index)
             {
                 e.xlsWorkSheets[1].Cells[2 + index, 1].Value = p.GetLastName();
             }
@@ -899,7 +896,7 @@ namespace syrevik.generator
 
             Internet i = new Internet(_randomizer);
 
-            for (int index = 0; index < (UInt32)s.rowCount; ++index)
+            for (int index = 0; index < s.rowCount; ++index)
             {
                 e.xlsWorkSheets[1].Cells[2 + index, 1].Value = i.GetFreeEmail(null);
             }
@@ -914,7 +911,7 @@ namespace syrevik.generator
 
             Internet i = new Internet(_randomizer);
 
-            for (int index = 0; index < (UInt32)s.rowCount; ++index)
+            for (int index = 0; index < s.rowCount; ++index)
             {
                 e.xlsWorkSheets[1].Cells[2 + index, 1].Value = i.GetHttpUrl();
             }
@@ -929,7 +926,7 @@ namespace syrevik.generator
 
             PhoneNumber n = new PhoneNumber(_randomizer);
 
-            for (int index = 0; index < (UInt32)s.rowCount; ++index)
+            for (int index = 0; index < s.rowCount; ++index)
             {
                 e.xlsWorkSheets[1].Cells[2 + index, 1].Value = "+1-" + n.GetShortPhoneNumber();
             }
@@ -956,7 +953,7 @@ namespace syrevik.generator
                 // export
                 e.xlsWorkSheets[1].Column(1).Width = 30;
                 e.xlsWorkSheets[1].DefaultRowHeight = 70;
-                e.xlsWorkSheets[1].Drawings.AddPicture(barcode, (FileInfo)(new FileInfo(imgFile)));
+                e.xlsWorkSheets[1].Drawings.AddPicture(barcode, new FileInfo(imgFile));
                 e.xlsWorkSheets[1].Drawings[i].SetPosition(1 + i, 10, 0, 5);
             }
 
