@@ -355,9 +355,9 @@ namespace syrevik.generator
 
                 private bool creatCompleteGrid()
                 {
-                    for (int i = 0; i < 9; i++)
+                    for (int i = 0; i < SudokuConstants.nbOfCells; i++)
                     {
-                        for (int k = 0; k < 9; k++)
+                        for (int k = 0; k < SudokuConstants.nbOfCells; k++)
                         {
                             problemGrid[i, k] = SudokuConstants.NoNumber;
                             completeGrid[i, k] = SudokuConstants.NoNumber;
@@ -369,7 +369,7 @@ namespace syrevik.generator
                     {
                         int temptimes = 0;
                         indexArray.Clear();
-                        for (int row = 0; row < 9; row += 2)
+                        for (int row = 0; row < SudokuConstants.nbOfCells; row += 2)
                         {
                             temptimes++;
                             if (temptimes == 150)
@@ -411,11 +411,11 @@ namespace syrevik.generator
                                 }
                                 else
                                 {
-                                    int tempIndexRow = row / 3;
-                                    int tempIndexCol = tempIndex / 3;
+                                    int tempIndexRow = row / SudokuConstants.nbOfLines;
+                                    int tempIndexCol = tempIndex / SudokuConstants.nbOfLines;
                                     //begin validation check when restart is false. do the verticle
                                     //validation.
-                                    for (int k = 0; k < 9; k++)
+                                    for (int k = 0; k < SudokuConstants.nbOfCells; k++)
                                     {
                                         if (completeGrid[k, tempIndex] == number)
                                         {
@@ -430,9 +430,9 @@ namespace syrevik.generator
                                         continue;
                                     }
                                     // horizontal validation.
-                                    for (int k = tempIndexRow * 3; k < (tempIndexRow + 1) * 3; k++)
+                                    for (int k = tempIndexRow * SudokuConstants.nbOfLines; k < (tempIndexRow + 1) * SudokuConstants.nbOfLines; k++)
                                     {
-                                        for (int z = tempIndexCol * 3; z < (tempIndexCol + 1) * 3; z++)
+                                        for (int z = tempIndexCol * SudokuConstants.nbOfLines; z < (tempIndexCol + 1) * SudokuConstants.nbOfLines; z++)
                                         {
                                             if (completeGrid[k, z] == number)
                                             {
@@ -502,10 +502,10 @@ namespace syrevik.generator
                 //algo 2
                 public static bool hasSolution1(int[,] underProcessingGrid, ref int[,] returnArray, bool toReturnSolution)
                 {
-                    int[,] retArray = new int[9, 9];
+                    int[,] retArray = new int[SudokuConstants.nbOfCells, SudokuConstants.nbOfCells];
                     //assign temp gried.
-                    for (int i = 0; i < 9; i++)
-                        for (int j = 0; j < 9; j++)
+                    for (int i = 0; i < SudokuConstants.nbOfCells; i++)
+                        for (int j = 0; j < SudokuConstants.nbOfCells; j++)
                             retArray[i, j] = underProcessingGrid[i, j];
 
 
@@ -520,12 +520,12 @@ namespace syrevik.generator
                         if (!temp && !tryToFindPossition) tryToFindPossition = true;
                         temp = false;
                         complete = true;
-                        for (int i = 0; i < 9; i++)
+                        for (int i = 0; i < SudokuConstants.nbOfCells; i++)
                         {
-                            for (int k = 0; k < 9; k++)
+                            for (int k = 0; k < SudokuConstants.nbOfCells; k++)
                             {
-                                int tempIndexX = i / 3;
-                                int tempIndexY = k / 3;
+                                int tempIndexX = i / SudokuConstants.nbOfLines;
+                                int tempIndexY = k / SudokuConstants.nbOfLines;
                                 ArrayList possibleNb = new ArrayList(9);
                                 //assign possible nb
                                 foreach (int j in new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 })
@@ -535,14 +535,14 @@ namespace syrevik.generator
                                 {
                                     complete = false;
                                     //濾掉橫豎 候選人
-                                    for (int j = 0; j < 9; j++)
+                                    for (int j = 0; j < SudokuConstants.nbOfCells; j++)
                                     {
                                         possibleNb.Remove(retArray[i, j]);
                                         possibleNb.Remove(retArray[j, k]);
                                     }
                                     //濾掉9宮格的候選人
-                                    for (int j = tempIndexX * 3; j < (tempIndexX + 1) * 3; j++)
-                                        for (int z = tempIndexY * 3; z < (tempIndexY + 1) * 3; z++)
+                                    for (int j = tempIndexX * SudokuConstants.nbOfLines; j < (tempIndexX + 1) * SudokuConstants.nbOfLines; j++)
+                                        for (int z = tempIndexY * SudokuConstants.nbOfLines; z < (tempIndexY + 1) * SudokuConstants.nbOfLines; z++)
                                             possibleNb.Remove(retArray[j, z]);
 
                                     //只剩一個數字的話 填上去
@@ -635,14 +635,14 @@ namespace syrevik.generator
                                 temp.Add(item);
 
                             // Remove row, col and 3x3 unit elements
-                            for (int k = 0; k < 9; k++)
+                            for (int k = 0; k < SudokuConstants.nbOfCells; k++)
                             {
                                 temp.Remove(sudokuMap[i, k].originalNb);
                                 temp.Remove(sudokuMap[k, j].originalNb);
                             }
 
-                            for (int k = tempIndexX * 3; k < (tempIndexX + 1) * 3; k++)
-                                for (int z = tempIndexY * 3; z < (tempIndexY + 1) * 3; z++)
+                            for (int k = tempIndexX * SudokuConstants.nbOfLines; k < (tempIndexX + 1) * SudokuConstants.nbOfLines; k++)
+                                for (int z = tempIndexY * SudokuConstants.nbOfLines; z < (tempIndexY + 1) * SudokuConstants.nbOfLines; z++)
                                     temp.Remove(sudokuMap[k, z].originalNb);
 
                             // Obtain all available candidate number, then assign back to 2D structure
@@ -693,8 +693,8 @@ namespace syrevik.generator
                                         sudokuMap[k, j].candidateNb.Remove(tempNb);
                                     }
 
-                                    for (int k = tempIndexX * 3; k < (tempIndexX + 1) * 3; k++)
-                                        for (int z = tempIndexY * 3; z < (tempIndexY + 1) * 3; z++)
+                                    for (int k = tempIndexX * SudokuConstants.nbOfLines; k < (tempIndexX + 1) * SudokuConstants.nbOfLines; k++)
+                                        for (int z = tempIndexY * SudokuConstants.nbOfLines; z < (tempIndexY + 1) * SudokuConstants.nbOfLines; z++)
                                             sudokuMap[k, z].candidateNb.Remove(tempNb);
                                 }
                                 else
@@ -725,7 +725,7 @@ namespace syrevik.generator
                                         sudokuMap[i, j].candidateNb.Clear();
 
                                         // Remove number from row, col, 3x3 unit
-                                        for (int m = 0; m < 9; m++)
+                                        for (int m = 0; m < SudokuConstants.nbOfCells; m++)
                                         {
                                             sudokuMap[i, m].candidateNb.Remove(candidate);
                                             sudokuMap[m, j].candidateNb.Remove(candidate);
@@ -744,8 +744,8 @@ namespace syrevik.generator
 
                     if (toReturnSolution)
                     {
-                        for (int i = 0; i < 9; i++)
-                            for (int j = 0; j < 9; j++)
+                        for (int i = 0; i < SudokuConstants.nbOfCells; i++)
+                            for (int j = 0; j < SudokuConstants.nbOfCells; j++)
                             {
                                 returnArray[i, j] = sudokuMap[i, j].originalNb;
                                 sudokuMap[i, j].Dispose(true);
@@ -831,7 +831,7 @@ namespace syrevik.generator
                 for (int k = 0; k < SudokuConstants.nbOfCells; ++k)
                 {
                     int num = sgen.problemGrid[i, k];
-                    if (num != 0)
+                    if (num != SudokuConstants.NoNumber)
                         e.xlsWorkSheets[1].Cells[2 + i, k + 1].Value = num;
                 }
             }
