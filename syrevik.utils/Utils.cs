@@ -406,14 +406,13 @@ namespace syrevik.utils {
         }
 		public static object DeserializeObjectFromDatabase(Db db, string keyName) {
 			string selectSyrevikDataSql = "SELECT value,dotNetType FROM syrevikData WHERE keyName = @keyName";
-			SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@keyName", (object)keyName ?? string.Empty) };
+			SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@keyName", keyName ?? string.Empty) };
 			List<object[]> data = db.ExecuteSqlWithMultipleResults(selectSyrevikDataSql, parameters);
 			if (data.Count() < 1) throw new ApplicationException(string.Format("No object '{0}' in database", keyName));
 			if (data[0].Length < 2) throw new ApplicationException("Select does not returned 2 columns");
-			syrevik.types.Types tx = new syrevik.types.Types();
 			object o;
 			var serializedObject = new StringReader((string)data[0][0]);
-			Type t = tx.GetType().GetNestedType((string)data[0][1]);
+			Type t = typeof(syrevik.types.Types).GetNestedType((string)data[0][1]);
 			System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(t);
 			o = xs.Deserialize(serializedObject);
 			serializedObject.Close();
@@ -438,16 +437,16 @@ namespace syrevik.utils {
         }
 		public static Dictionary<string, string> GetSectionInAnyConfigFile(string section, string filePath) {
 			XmlDocument xdoc = new XmlDocument();
-            Dictionary<string, string> nexl = new Dictionary<string, string>();
+            Dictionary<string, string> keyValues = new Dictionary<string, string>();
             var configMap = new System.Configuration.ExeConfigurationFileMap { ExeConfigFilename = filePath };
             var configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(configMap, System.Configuration.ConfigurationUserLevel.None);
             string xml_formatted = configuration.GetSection(section).SectionInformation.GetRawXml();
             xdoc.LoadXml(xml_formatted);
-            XmlNode nl = xdoc.ChildNodes[0];
-            foreach (XmlNode xNodo in nl.Cast<XmlNode>().Where(xNodo => xNodo.Attributes != null && xNodo.Attributes.Count > 1)) {
-                nexl.Add(xNodo.Attributes[0].Value, xNodo.Attributes[1].Value);
+            XmlNode sectionNode = xdoc.ChildNodes[0];
+            foreach (XmlNode xNodo in sectionNode.Cast<XmlNode>().Where(xNodo => xNodo.Attributes != null && xNodo.Attributes.Count > 1)) {
+                keyValues.Add(xNodo.Attributes[0].Value, xNodo.Attributes[1].Value);
             }
-            return nexl;
+            return keyValues;
         }
         public static bool IsDebugMode() {
             return true;
@@ -467,17 +466,17 @@ namespace syrevik.utils {
             return System.Net.IPAddress.Parse(address.ToString()).ToString();
         }
         public static string computeFileHash(System.IO.FileInfo fi) {
-			RIPEMD160 md5 = RIPEMD160.Create();
+			RIPEMD160 ripemd160 = RIPEMD160.Create();
 			System.IO.FileStream file = fi.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             file.Position = 0;
-            byte[] retVal = md5.ComputeHash(file);
+            byte[] retVal = ripemd160.ComputeHash(file);
             file.Close();
             return System.BitConverter.ToString(retVal).Replace("-", ""); // Hex
         }
         public static string computeStringHash(string value, int rounds) {
-            RIPEMD160 md5 = RIPEMD160.Create();
+            RIPEMD160 ripemd160 = RIPEMD160.Create();
             byte[] retVal = stringToByteArray(value);
-            for (int i = 0; i < rounds; i++) retVal = md5.ComputeHash(retVal);
+            for (int i = 0; i < rounds; i++) retVal = ripemd160.ComputeHash(retVal);
             return System.BitConverter.ToString(retVal).Replace("-", ""); // Hex
         }
         private static byte[] stringToByteArray(string str) {
